@@ -96,6 +96,18 @@ namespace ScomberWPF.Properties {
             }
         }
         
+        /// <summary>
+        /// Root address of the Twitter API; every endpoint of Twitter is built from it.
+        /// </summary>
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://api.twitter.com/")]
+        public string TwitterApiRoot {
+            get {
+                return ((string)(this["TwitterApiRoot"]));
+            }
+        }
+        
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]

@@ -26,53 +26,53 @@ namespace ScomberWPF.twitter
     public event Action<user> Authenticated;
     public TimeLine timeline { get; private set; }
     public static readonly Uri home_timeline  =
-      new Uri("https://api.twitter.com/1/statuses/home_timeline.xml");
+      new Uri(Properties.Settings.Default.TwitterApiRoot + "1/statuses/home_timeline.xml");
     public static readonly Uri mentions       =
-      new Uri("https://api.twitter.com/1/statuses/mentions.xml");
+      new Uri(Properties.Settings.Default.TwitterApiRoot + "1/statuses/mentions.xml");
     public static readonly Uri direct_messages =
-      new Uri("https://api.twitter.com/1/direct_messages.xml");
+      new Uri(Properties.Settings.Default.TwitterApiRoot + "1/direct_messages.xml");
     public static readonly Uri direct_messages_new =
-      new Uri("https://api.twitter.com/1/direct_messages/new.xml");
+      new Uri(Properties.Settings.Default.TwitterApiRoot + "1/direct_messages/new.xml");
     public static readonly Uri direct_messages_sent =
-      new Uri("https://api.twitter.com/1/direct_messages/sent.xml");
+      new Uri(Properties.Settings.Default.TwitterApiRoot + "1/direct_messages/sent.xml");
     public static readonly Uri favorite =
-      new Uri("https://api.twitter.com/1/favorites/create/");
+      new Uri(Properties.Settings.Default.TwitterApiRoot + "1/favorites/create/");
     public static readonly Uri friendship_create =
-      new Uri("https://api.twitter.com/1/friendships/create.xml");
+      new Uri(Properties.Settings.Default.TwitterApiRoot + "1/friendships/create.xml");
     public static readonly Uri friendship_destroy =
-      new Uri("https://api.twitter.com/1/friendships/destroy.xml");
+      new Uri(Properties.Settings.Default.TwitterApiRoot + "1/friendships/destroy.xml");
     public static readonly Uri statuses_destroy =
-      new Uri("https://api.twitter.com/1/statuses/destroy/");
+      new Uri(Properties.Settings.Default.TwitterApiRoot + "1/statuses/destroy/");
     public static readonly Uri update =
-      new Uri("https://api.twitter.com/1/statuses/update.xml");
+      new Uri(Properties.Settings.Default.TwitterApiRoot + "1/statuses/update.xml");
     public static readonly Uri request_token =
-      new Uri("https://api.twitter.com/oauth/request_token");
+      new Uri(Properties.Settings.Default.TwitterApiRoot + "oauth/request_token");
     public static readonly Uri access_token =
-      new Uri("https://api.twitter.com/oauth/access_token");
+      new Uri(Properties.Settings.Default.TwitterApiRoot + "oauth/access_token");
     public static readonly Uri oauth_token =
-      new Uri("https://twitter.com/oauth/authorize?oauth_token=");
+      new Uri(Properties.Settings.Default.TwitterApiRoot + "oauth/authorize?oauth_token=");
     public static readonly Uri rate_limit_status =
-      new Uri("https://api.twitter.com/1/account/rate_limit_status.xml");
+      new Uri(Properties.Settings.Default.TwitterApiRoot + "1/account/rate_limit_status.xml");
     public static readonly Uri verify_credentials =
-      new Uri("https://api.twitter.com/1/account/verify_credentials.xml");
+      new Uri(Properties.Settings.Default.TwitterApiRoot + "1/account/verify_credentials.xml");
     public static readonly Uri friends =
-      new Uri("https://api.twitter.com/1/friends/ids.xml");
+      new Uri(Properties.Settings.Default.TwitterApiRoot + "1/friends/ids.xml");
     public static readonly Uri retweet =
-      new Uri("https://api.twitter.com/1/statuses/retweet/");
+      new Uri(Properties.Settings.Default.TwitterApiRoot + "1/statuses/retweet/");
     public static readonly Uri blocks_create =
-      new Uri("https://api.twitter.com/1/blocks/create.xml");
+      new Uri(Properties.Settings.Default.TwitterApiRoot + "1/blocks/create.xml");
     public static readonly Uri blocks_destroy =
-      new Uri("https://api.twitter.com/1/blocks/destroy.xml");
+      new Uri(Properties.Settings.Default.TwitterApiRoot + "1/blocks/destroy.xml");
     public static readonly Uri blocking_ids =
-      new Uri("https://api.twitter.com/1/blocks/blocking/ids.xml");
+      new Uri(Properties.Settings.Default.TwitterApiRoot + "1/blocks/blocking/ids.xml");
     public static readonly Uri users_lookup =
-      new Uri("https://api.twitter.com/1/users/lookup.xml");
+      new Uri(Properties.Settings.Default.TwitterApiRoot + "1/users/lookup.xml");
     public static readonly Uri lists_all =
-      new Uri("https://api.twitter.com/1/lists/all.xml");
+      new Uri(Properties.Settings.Default.TwitterApiRoot + "1/lists/all.xml");
     public static readonly Uri lists_statuses =
-      new Uri("https://api.twitter.com/1/lists/statuses.xml");
+      new Uri(Properties.Settings.Default.TwitterApiRoot + "1/lists/statuses.xml");
     public static readonly Uri lists_members =
-      new Uri("https://api.twitter.com/1/lists/members.xml");
+      new Uri(Properties.Settings.Default.TwitterApiRoot + "1/lists/members.xml");
     public RateLimitStatus rate_limit { get; private set; }
 
     public Twitter(string path_to_db, int initial_load)
