@@ -22,6 +22,9 @@ public class SignInTests
             var user = api.twitter.VerifyCredentials();
             Assert.Equal(12, user.id);
             Assert.Equal("bob", user.screen_name);
+            Assert.Null(user.location);
+            Assert.Null(user.url);
+            Assert.Null(user.utc_offset);
         }
         finally { Api.use(api.alice); }
     }
