@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Xml;
 using ScomberWPF.twitter;
 using TwitterApi;
@@ -90,6 +91,7 @@ public class StatusTests
         var auth_user = typeof(Twitter).GetProperty("auth_user");
         try
         {
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
             auth_user.SetValue(twitter, twitter.VerifyCredentials());
             twitter.UpdateSubscribedList(11, null);
             Api.eventually(() => twitter.timeline.list_timelines.Count == 1);
