@@ -294,6 +294,21 @@ namespace TwitterApi
             return Encoding.ASCII.GetString(bytes.ToArray());
         }
 
+        /// <summary>
+        /// A root element of type array holding each item as write gives it.
+        /// </summary>
+        static string array<T>(string element, IEnumerable<T> items, Action<XmlWriter, T> write)
+        {
+            return xml(w =>
+            {
+                w.WriteStartElement(element);
+                w.WriteAttributeString("type", "array");
+                foreach (var item in items)
+                    write(w, item);
+                w.WriteEndElement();
+            });
+        }
+
         static long? number(string s)
         {
             long n;
@@ -333,14 +348,7 @@ namespace TwitterApi
             var found = split(c.args["user_id"]).Select(id => state.account(number(id), null))
                 .Concat(split(c.args["screen_name"]).Select(name => state.account(null, name)))
                 .Where(a => a != null).Distinct();
-            return xml(w =>
-            {
-                w.WriteStartElement("users");
-                w.WriteAttributeString("type", "array");
-                foreach (var a in found)
-                    state.write_user(w, "user", a, root);
-                w.WriteEndElement();
-            });
+            return array("users", found, (w, a) => state.write_user(w, "user", a, root));
         }
 
         /// <summary>
@@ -417,27 +425,13 @@ namespace TwitterApi
             if (c.args["include_rts"] == "0" || c.args["include_rts"] == "false")
                 found = found.Where(s => !s.retweeted_status.HasValue);
             var shown = page(c, found, s => s.id);
-            return xml(w =>
-            {
-                w.WriteStartElement("statuses");
-                w.WriteAttributeString("type", "array");
-                foreach (var s in shown)
-                    state.write_status(w, "status", s, c.me, root);
-                w.WriteEndElement();
-            });
+            return array("statuses", shown, (w, s) => state.write_status(w, "status", s, c.me, root));
         }
 
         string messages(Call c, IEnumerable<Message> found)
         {
             var shown = page(c, found, m => m.id);
-            return xml(w =>
-            {
-                w.WriteStartElement("direct-messages");
-                w.WriteAttributeString("type", "array");
-                foreach (var m in shown)
-                    state.write_message(w, m, root);
-                w.WriteEndElement();
-            });
+            return array("direct-messages", shown, (w, m) => state.write_message(w, m, root));
         }
 
         string new_message(Call c)
@@ -461,14 +455,7 @@ namespace TwitterApi
         string lists_all(Call c)
         {
             var owner = state.account(number(c.args["user_id"]), c.args["screen_name"]) ?? c.me;
-            return xml(w =>
-            {
-                w.WriteStartElement("lists");
-                w.WriteAttributeString("type", "array");
-                foreach (var l in state.lists.Where(l => l.owner_id == owner.id || l.subscribers.Contains(owner.id)))
-                    state.write_list(w, l);
-                w.WriteEndElement();
-            });
+            return array("lists", state.lists.Where(l => l.owner_id == owner.id || l.subscribers.Contains(owner.id)), state.write_list);
         }
 
         #endregion
