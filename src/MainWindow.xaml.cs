@@ -629,14 +629,14 @@ namespace ScomberWPF
         }
 
         /// <summary>
-        /// The link is opened in the default browser, and the event is marked handled. The profile
-        /// and client links share this handler.
+        /// The link is opened in the default browser, and the event is marked handled. A link with
+        /// no address does nothing. The profile and client links share this handler.
         /// </summary>
         private void JumpToTwitterProfile(object sender, RoutedEventArgs e)
         {
             var source = e.Source as Hyperlink;
 
-            if (source != null)
+            if (source != null && source.NavigateUri != null)
             {
                 System.Diagnostics.Process.Start(
                     new ProcessStartInfo(source.NavigateUri.AbsoluteUri)

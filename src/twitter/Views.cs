@@ -43,10 +43,10 @@ namespace ScomberWPF.twitter
 			var str = value as string;
 			switch(str)
 			{
-				// "web" has no anchor markup, so it is mapped directly and never reaches the
-				// parser.
+				// "web" has no anchor markup, so it is mapped directly to Twitter's address, as text
+				// like an href, and never reaches the parser.
 				case "web":
-					return twitter_com;
+					return twitter_com.AbsoluteUri;
 				case null:
 					return null;
 				default:
