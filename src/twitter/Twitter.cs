@@ -923,9 +923,10 @@ namespace ScomberWPF.twitter
       return true;
     }
     public void PostDirectMessage(long? user_id, string screen_name, string text) {
+      SynchronizationContext ctx = SynchronizationContext.Current;
       Task.Factory.StartNew(() => {
         var dm = NewDirectMessage(user_id, screen_name, text);
-        if (dm != null) timeline.Add(dm);
+        if (dm != null) ctx.Post((state) => timeline.Add(state as DirectMessage), dm);
       });
     }
 
