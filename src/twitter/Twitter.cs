@@ -683,7 +683,11 @@ namespace ScomberWPF.twitter
       long? max_id = null;
       int cnt = 0;
       do {
-        var tlx = req(max_id);
+        XmlDocument tlx;
+        // A failed request (no connection, a server error) ends this crawl, and the timer tries
+        // again at its next tick; escaping the timer's callback, it would end the process.
+        try { tlx = req(max_id); }
+        catch (WebException) { yield break; }
         if (tlx == null) yield break;
         cnt = 0;
         foreach(XmlNode n in tlx.DocumentElement) {

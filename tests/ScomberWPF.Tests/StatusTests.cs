@@ -80,6 +80,8 @@ public class StatusTests
         var ids = nodes.Select(n => long.Parse(n["id"].FirstChild.Value)).ToList();
         Assert.Equal(posted.AsEnumerable().Reverse(), ids.Take(45));
         Assert.Equal(ids.Count, ids.Distinct().Count());
+        // A list gone from the server (404) ends the crawl quietly.
+        Assert.Empty((IEnumerable<XmlNode>)load.Invoke(api.twitter, new object[] { 999L }));
     }
 
     [Fact]
