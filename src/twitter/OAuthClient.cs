@@ -109,7 +109,7 @@ internal class OAuthClient {
 
         WebClient webclient = new WebClient();
         webclient.Headers["Authorization"] = GetAuthString(AccessMethod.GET, address, parameter);
-        return Encoding.ASCII.GetString(webclient.DownloadData(address));
+        return Encoding.UTF8.GetString(webclient.DownloadData(address));
     }
 }
 }

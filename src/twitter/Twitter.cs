@@ -303,7 +303,7 @@ namespace ScomberWPF.twitter
       cli.QueryString = nvc;
       try {
         var tlx = new XmlDocument();
-        tlx.LoadXml(Encoding.ASCII.GetString(cli.DownloadData(home_timeline)));
+        tlx.LoadXml(Encoding.UTF8.GetString(cli.DownloadData(home_timeline)));
         return tlx;
       }
       catch(System.Net.WebException e) {
@@ -353,7 +353,7 @@ namespace ScomberWPF.twitter
       cli.QueryString = nvc;
       try {
         var tlx = new XmlDocument();
-        tlx.LoadXml(Encoding.ASCII.GetString(cli.DownloadData(lists_statuses)));
+        tlx.LoadXml(Encoding.UTF8.GetString(cli.DownloadData(lists_statuses)));
         return tlx;
       }
       catch(System.Net.WebException e) {
@@ -388,7 +388,7 @@ namespace ScomberWPF.twitter
       cli.QueryString = nvc;
       try {
         var tlx = new XmlDocument();
-        tlx.LoadXml(Encoding.ASCII.GetString(cli.DownloadData(direct_messages)));
+        tlx.LoadXml(Encoding.UTF8.GetString(cli.DownloadData(direct_messages)));
         return tlx;
       }
       catch(System.Net.WebException e) {
@@ -424,7 +424,7 @@ namespace ScomberWPF.twitter
       cli.QueryString = nvc;
       try {
         var tlx = new XmlDocument();
-        tlx.LoadXml(Encoding.ASCII.GetString(cli.DownloadData(direct_messages_sent)));
+        tlx.LoadXml(Encoding.UTF8.GetString(cli.DownloadData(direct_messages_sent)));
         return tlx;
       }
       catch(System.Net.WebException e) {
@@ -461,7 +461,7 @@ namespace ScomberWPF.twitter
       cli.Headers["Authorization"] = p.GetAuthString(Signature.AccessMethod.GET, blocking_ids);
       cli.QueryString = nvc;
       var tlx = new XmlDocument();
-      tlx.LoadXml(Encoding.ASCII.GetString(cli.DownloadData(blocking_ids)));
+      tlx.LoadXml(Encoding.UTF8.GetString(cli.DownloadData(blocking_ids)));
       return tlx;
     }
 
@@ -475,7 +475,7 @@ namespace ScomberWPF.twitter
       if(user_id          != null) nvc.Add("user_id"    , user_id.Value.ToString());
       if(screen_name      != null) nvc.Add("screen_name", screen_name.ToString());
       var tlx = new XmlDocument();
-      tlx.LoadXml(Encoding.ASCII.GetString(
+      tlx.LoadXml(Encoding.UTF8.GetString(
         cli.UploadValues(users_lookup, nvc)));
       return tlx["users"].FirstChild;
     }
@@ -503,7 +503,7 @@ namespace ScomberWPF.twitter
       if(screen_names     != null && 0 < screen_names.Count())
         nvc.Add("screen_name", screen_names.Aggregate(screen_names.First().ToString(), (id, ss) => ss + "," + id.ToString()));
       var tlx = new XmlDocument();
-      tlx.LoadXml(Encoding.ASCII.GetString(
+      tlx.LoadXml(Encoding.UTF8.GetString(
         cli.UploadValues(users_lookup, nvc)));
       foreach(XmlNode x in tlx.DocumentElement) {
         yield return x;
@@ -516,7 +516,7 @@ namespace ScomberWPF.twitter
       cli.Headers["Authorization"] = p.GetAuthString(Signature.AccessMethod.GET, verify_credentials);
       try {
         var tlx = new XmlDocument();
-        tlx.LoadXml(Encoding.ASCII.GetString(
+        tlx.LoadXml(Encoding.UTF8.GetString(
           cli.DownloadData(verify_credentials)));
         return new user(tlx["user"]);
       }
@@ -559,7 +559,7 @@ namespace ScomberWPF.twitter
       if (skip_status       != null             ) nvc.Add("skip_status"       , skip_status.Value ? "1" : "0");
       cli.QueryString = nvc;
       var tlx = new XmlDocument();
-      tlx.LoadXml(Encoding.ASCII.GetString(cli.DownloadData(lists_members)));
+      tlx.LoadXml(Encoding.UTF8.GetString(cli.DownloadData(lists_members)));
       foreach(XmlNode usr in tlx["users"].ChildNodes)
         yield return usr;
     }
@@ -596,7 +596,7 @@ namespace ScomberWPF.twitter
       cli.QueryString = nvc;
       try {
         var tlx = new XmlDocument();
-        tlx.LoadXml(Encoding.ASCII.GetString(cli.DownloadData(friends)));
+        tlx.LoadXml(Encoding.UTF8.GetString(cli.DownloadData(friends)));
         return tlx;
       }
       catch(System.Net.WebException e) {
@@ -623,7 +623,7 @@ namespace ScomberWPF.twitter
         if (ev.Cancelled) return;
         if ( ev.Error == null ) {
             var tlx = new XmlDocument();
-            tlx.LoadXml(Encoding.ASCII.GetString(ev.Result));
+            tlx.LoadXml(Encoding.UTF8.GetString(ev.Result));
             var rate_limit = RateLimitStatus.fromXml(tlx);
             if(rate_limit != null) {
               this.rate_limit.remaining_hits = rate_limit.remaining_hits;
@@ -725,7 +725,7 @@ namespace ScomberWPF.twitter
       cli.QueryString = nvc;
       try {
         var tlx = new XmlDocument();
-        tlx.LoadXml(Encoding.ASCII.GetString(cli.DownloadData(mentions)));
+        tlx.LoadXml(Encoding.UTF8.GetString(cli.DownloadData(mentions)));
         return tlx;
       }
       catch(System.Net.WebException e) {
@@ -769,7 +769,7 @@ namespace ScomberWPF.twitter
       cli.QueryString = nvc;
       var tlx = new XmlDocument();
       try {
-        tlx.LoadXml(Encoding.ASCII.GetString(cli.DownloadData(lists_all)));
+        tlx.LoadXml(Encoding.UTF8.GetString(cli.DownloadData(lists_all)));
         return tlx.DocumentElement.Cast<XmlNode>().Select(x => x);
       }
       catch(System.Net.WebException e) {
@@ -823,7 +823,7 @@ namespace ScomberWPF.twitter
       nvc.Add("follow", follow ? "1" : "0");
       try {
         var tlx = new XmlDocument();
-        tlx.LoadXml(Encoding.ASCII.GetString(cli.UploadValues(friendship_create, nvc)));
+        tlx.LoadXml(Encoding.UTF8.GetString(cli.UploadValues(friendship_create, nvc)));
         tlx.bind(xml =>
           xml["user"].bind(node =>
             new user(node).bind(user => {
@@ -912,7 +912,7 @@ namespace ScomberWPF.twitter
       var nvc = new NameValueCollection();
       nvc.Add("id", id.ToString());
       try {
-        Encoding.ASCII.GetString(cli.UploadValues(endpoint, nvc));
+        Encoding.UTF8.GetString(cli.UploadValues(endpoint, nvc));
         timeline.favorite(id, true);
       }
       catch(WebException e) {
@@ -950,7 +950,7 @@ namespace ScomberWPF.twitter
       nvc.Add("text", text);
       try {
         var tlx = new XmlDocument();
-        tlx.LoadXml(Encoding.ASCII.GetString(cli.UploadValues(direct_messages_new, nvc)));
+        tlx.LoadXml(Encoding.UTF8.GetString(cli.UploadValues(direct_messages_new, nvc)));
         return DirectMessage.fromXml(tlx["direct_message"]);
       }
       catch(WebException e) {

@@ -1,6 +1,6 @@
 // Stand-in for Twitter's REST API v1 (XML) and its OAuth 1.0a sign-in with a PIN: an HttpListener on
 // 127.0.0.1 that answers the calls the client makes, computing each answer from the State it keeps in
-// memory. Every call is checked for its HMAC-SHA1 signature, and each access token has an hourly limit.
+// memory and sending it in UTF-8, as Twitter did. Every call is checked for its HMAC-SHA1 signature, and each access token has an hourly limit.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -161,7 +161,7 @@ namespace TwitterApi
                 status = 500;
                 body = e.Message;
             }
-            var bytes = Encoding.ASCII.GetBytes(body);
+            var bytes = Encoding.UTF8.GetBytes(body);
             ctx.Response.StatusCode = status;
             ctx.Response.ContentType = body.StartsWith("<?xml") ? "application/xml" : body.StartsWith("<html>") ? "text/html" : "text/plain";
             ctx.Response.ContentLength64 = bytes.Length;
@@ -289,9 +289,9 @@ namespace TwitterApi
         static string xml(Action<XmlWriter> write)
         {
             var bytes = new MemoryStream();
-            using (var w = XmlWriter.Create(bytes, new XmlWriterSettings { Encoding = Encoding.ASCII }))
+            using (var w = XmlWriter.Create(bytes, new XmlWriterSettings { Encoding = new UTF8Encoding(false) }))
                 write(w);
-            return Encoding.ASCII.GetString(bytes.ToArray());
+            return Encoding.UTF8.GetString(bytes.ToArray());
         }
 
         /// <summary>
