@@ -1,6 +1,7 @@
 // Stand-in for Twitter's REST API v1 (XML) and its OAuth 1.0a sign-in with a PIN: an HttpListener on
 // 127.0.0.1 that answers the calls the client makes, computing each answer from the State it keeps in
-// memory and sending it in UTF-8, as Twitter did. Every call is checked for its HMAC-SHA1 signature, and each access token has an hourly limit.
+// memory and sending it in UTF-8, as Twitter did. Every call is checked for its HMAC-SHA1 signature,
+// and each access token has an hourly limit.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
