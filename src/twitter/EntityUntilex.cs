@@ -404,8 +404,14 @@ namespace ScomberWPF.twitter
                                         (long id) =>
                                         {
                                             // Only photo entries are kept; other types parse their
-                                            // id and are then dropped without notice.
+                                            // id and are then dropped without notice. A photo with a
+                                            // size that does not parse is skipped like a bad id.
                                             if (x["type"].FirstChild.Value == "photo")
+                                                MaybeM.bind<EntityMedia.Sizes.Size, Unit>(EntityMedia.Sizes.Size.fromXml(x["sizes"]["thumb"]), (EntityMedia.Sizes.Size thumb) =>
+                                                MaybeM.bind<EntityMedia.Sizes.Size, Unit>(EntityMedia.Sizes.Size.fromXml(x["sizes"]["large"]), (EntityMedia.Sizes.Size large) =>
+                                                MaybeM.bind<EntityMedia.Sizes.Size, Unit>(EntityMedia.Sizes.Size.fromXml(x["sizes"]["medium"]), (EntityMedia.Sizes.Size medium) =>
+                                                MaybeM.bind<EntityMedia.Sizes.Size, Unit>(EntityMedia.Sizes.Size.fromXml(x["sizes"]["small"]), (EntityMedia.Sizes.Size small) =>
+                                                {
                                                 medias.Add(
                                                     new EntityMedia(
                                                         id,
@@ -415,14 +421,11 @@ namespace ScomberWPF.twitter
                                                         new Uri(x["media_url_https"].FirstChild.Value),
                                                         new Uri(x["expanded_url"].FirstChild.Value),
                                                         x["display_url"].FirstChild.Value,
-                                                        new EntityMedia.Sizes(
-                                                            EntityMedia.Sizes.Size.fromXml(x["sizes"]["thumb"]).Value,
-                                                            EntityMedia.Sizes.Size.fromXml(x["sizes"]["large"]).Value,
-                                                            EntityMedia.Sizes.Size.fromXml(x["sizes"]["medium"]).Value,
-                                                            EntityMedia.Sizes.Size.fromXml(x["sizes"]["small"]).Value
-                                                            )
+                                                        new EntityMedia.Sizes(thumb, large, medium, small)
                                                         )
                                                     );
+                                                return Unit.u;
+                                                }))));
                                             return Unit.u;
                                         });
                                 });
