@@ -355,11 +355,14 @@ namespace ScomberWPF
                 var hostname = conf.WebProxyHost;
                 var _port = conf.WebProxyPort;
 
-                // Value assumes the stored port parses as a 16-bit unsigned number. A bad setting
-                // stops loading at this point.
-                var port = Parse.uint16_parse(_port).Value;
+                // A stored port that is not a 16-bit unsigned number is reported, and no proxy is
+                // set from it; loading goes on.
+                var port = Parse.uint16_parse(_port);
 
-                System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy(hostname, port);
+                if (port.HasValue)
+                    System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy(hostname, port.Value);
+                else
+                    MessageBox.Show("プロキシのポート番号が正しくありません: " + _port);
             }
             else
             {
