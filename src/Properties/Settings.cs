@@ -122,7 +122,7 @@ namespace ScomberWPF.Properties {
         
         /// <summary>
         /// The port is stored as text and only parsed when settings are saved. A non-numeric value
-        /// makes Save throw while UseWebProxy is true.
+        /// sets no proxy while UseWebProxy is true.
         /// </summary>
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
@@ -231,9 +231,15 @@ namespace ScomberWPF.Properties {
         /// </summary>
         private void SettingsSavingEventHandler(object sender, global::System.ComponentModel.CancelEventArgs e) {
             if (Settings.Default.UseWebProxy) {
-                // WebProxy(host, port) receives the host exactly as typed, and an empty host still
-                // creates a proxy.
-                System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy(Settings.Default.WebProxyHost, int.Parse(Settings.Default.WebProxyPort));
+                // WebProxy(host, port) receives the host exactly as typed. A host and port that make
+                // no proxy address (the empty defaults among them) leave the default proxy as it is,
+                // and the settings are still saved.
+                try {
+                    System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy(Settings.Default.WebProxyHost, int.Parse(Settings.Default.WebProxyPort));
+                } catch (System.ArgumentNullException) {
+                } catch (System.FormatException) {
+                } catch (System.OverflowException) {
+                }
             }
             else {
                 System.Net.WebRequest.DefaultWebProxy = null;
