@@ -756,7 +756,7 @@ namespace ScomberWPF.twitter
                 var com = new SqlCeCommand(sql, con);
                 using (var rdr = com.ExecuteReader())
                     while (rdr.Read())
-                        ret.Add(findUser((long)rdr["id"]));
+                        ret.Add(findUser((long)rdr["user_id"]));
 
                 return ret;
             }

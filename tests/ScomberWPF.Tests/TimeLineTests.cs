@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SqlServerCe;
 using System.Linq;
 using ScomberWPF.twitter;
 using Xunit;
@@ -129,6 +130,21 @@ public class TimeLineTests
         var again = new TimeLine(db, 200);
         Assert.Equal("Bob renamed", again.followers.Single().name);
         Assert.Null(again.findUser(99));
+    }
+
+    /// <summary>
+    /// The row is put in as LoadBlockUsers reads it: the account in id, the user it blocks in
+    /// user_id.
+    /// </summary>
+    [Fact]
+    public void the_users_an_account_blocks_are_loaded()
+    {
+        var tl = new TimeLine(db, 200);
+        tl.Add(carol);
+        var con = new SqlCeConnection(db);
+        con.Open();
+        new SqlCeCommand("insert into blocking_users (id, user_id) values (1, 3)", con).ExecuteNonQuery();
+        Assert.Equal(new[] { "carol" }, tl.LoadBlockUsers(alice.id).Select(u => u.screen_name));
     }
 
     [Fact]
