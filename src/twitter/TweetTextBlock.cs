@@ -96,6 +96,7 @@ namespace ScomberWPF.twitter
             var h = new Hyperlink();
             h.TextDecorations = null;
             h.Foreground = Brushes.Blue;
+            h.NavigateUri = media.url.entity;
             h.RequestNavigate += RequestNavigate;
             h.MouseEnter += link_MouseEnter;
             h.MouseLeave += link_MouseLeave;
@@ -130,6 +131,9 @@ namespace ScomberWPF.twitter
             {
                 return;
             }
+
+            // A new value replaces the inlines an earlier one built, as when a list item is reused.
+            tb.Inlines.Clear();
 
             // All four entity kinds are merged by begin offset in ascending order. Entities must
             // not overlap: an offset below the previous end_offset gives Substring a negative
