@@ -54,7 +54,8 @@ internal class OAuthClient {
     public void GetAccessToken() { }
 
     private string ParameterEncoding(string str) {
-        var s = HttpUtility.UrlEncode(str);
+        // RFC 3986 percent-encoding, as OAuth signs: "a b!" gives "a%20b%21".
+        var s = Uri.EscapeDataString(str);
         // Upper-cases percent-escape hex digits, e.g. "%2f" to "%2F", as the OAuth signature base
         // expects.
         return Regex.Replace(s, "(?<=%)[0-9a-f][0-9a-f]", x => x.Value.ToUpper());
