@@ -246,7 +246,11 @@ namespace ScomberWPF.twitter
       crawl_lists_timeline_timer =
         new Timer(_ => {
           if (auth_user != null) {
-            foreach(var tl in timeline.list_timelines) {
+            // A copy taken under the lock the UI thread adds lists under, so an add during the
+            // crawl does not break its enumeration.
+            Tuple<Lists, ObservableCollection<TweetView>>[] tls;
+            lock (timeline.list_timelines) tls = timeline.list_timelines.ToArray();
+            foreach(var tl in tls) {
               foreach(var x in LoadListsTimeLine(tl.Item1.id)) {
                 ctx.Post((state) => timeline.Add(tl.Item1, new Tweet(state as XmlNode)), x);
               }
