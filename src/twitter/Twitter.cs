@@ -446,7 +446,7 @@ namespace ScomberWPF.twitter
       }
     }
 
-    private XmlDocument BlockingUsers(int? page, int? per_page, bool? include_entities, bool skip_status, int cursor) {
+    private XmlDocument BlockingUsers(int? page, int? per_page, bool? include_entities, bool skip_status, long cursor) {
       if (5000 <= per_page)
         throw new ArgumentOutOfRangeException("per_page", "returns blocking IDs no more than 5000 at a time");
       var p = new Signature(new SortedDictionary<string,string>());
@@ -644,7 +644,7 @@ namespace ScomberWPF.twitter
         timeline.Add(new Tweet(n));
       }
     }
-    public int LoadBlockingUsersOnce(int? page, int? per_page, int? cursor) {
+    public long LoadBlockingUsersOnce(int? page, int? per_page, long? cursor) {
       var tlx = BlockingUsers(page, per_page, true, true, cursor.HasValue ? cursor.Value : -1);
       foreach(XmlNode n in tlx.DocumentElement["ids"]) {
         long id = long.Parse(n.FirstChild.Value);
@@ -657,11 +657,11 @@ namespace ScomberWPF.twitter
           timeline.AddBlockUser(new user(nu));
         }
       }
-      return int.Parse(tlx.DocumentElement["next_cursor"].FirstChild.Value);
+      return long.Parse(tlx.DocumentElement["next_cursor"].FirstChild.Value);
     }
 
     public void LoadBlockingUsers() {
-      int cursor = -1;
+      long cursor = -1;
       do {
         cursor = LoadBlockingUsersOnce(null, null, cursor);
       } while (0 < cursor);
