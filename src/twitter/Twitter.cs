@@ -640,6 +640,8 @@ namespace ScomberWPF.twitter
 
     public void LoadHomeTimeLineOnce(int? count, long? since_id, long? max_id, bool? include_entities, bool? include_rts) {
       var tlx = HomeTimeLine(count, since_id, max_id, include_entities, include_rts);
+      // A request refused for the rate limit loads nothing.
+      if (tlx == null) return;
       foreach(XmlNode n in tlx.DocumentElement) {
         timeline.Add(new Tweet(n));
       }

@@ -31,6 +31,21 @@ public class StatusTests
     }
 
     [Fact]
+    public void a_home_timeline_refused_for_the_rate_limit_loads_nothing()
+    {
+        try
+        {
+            Api.use(Api.sign_in("carol", true));
+            for (int i = 0; i < Server.hourly_limit; ++i)
+                api.twitter.VerifyCredentials();
+            var shown = api.twitter.timeline.tweets.Count;
+            api.twitter.LoadHomeTimeLineOnce(20, null, null, true, true);
+            Assert.Equal(shown, api.twitter.timeline.tweets.Count);
+        }
+        finally { Api.use(api.alice); }
+    }
+
+    [Fact]
     public void retweet_posts_the_original_as_a_retweet_of_the_account()
     {
         var original = post(13, "worth sharing");
