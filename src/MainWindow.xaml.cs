@@ -610,9 +610,11 @@ namespace ScomberWPF
             }
             else if (kind == TweetKind.DirectMessage)
             {
-                // The DM is addressed by user id. Any "D @name " prefix that dm_button_Click put
-                // in the text is sent along with the message body.
-                twitterClient.PostDirectMessage(attention_tweet.user.id, null, textBox1.Text);
+                // The DM is addressed by user id. The "D @name " prefix that dm_button_Click put
+                // in the text only marks the draft and is not sent.
+                var prefix = "D @" + attention_tweet.user.screen_name + " ";
+                var text = textBox1.Text.StartsWith(prefix) ? textBox1.Text.Substring(prefix.Length) : textBox1.Text;
+                twitterClient.PostDirectMessage(attention_tweet.user.id, null, text);
             }
 
             textBox1.Text = "";
