@@ -93,6 +93,19 @@ namespace ScomberWPF.twitter
             }
         }
         /// <summary>
+        /// DB内で特定のユーザーが最後に送ったdirect messageのid
+        /// </summary>
+        public long? max_dm_sent_id(long sender_id)
+        {
+            var com = new SqlCeCommand("select max(id) from direct_messages where sender = @sender", con);
+            com.Parameters.AddWithValue("@sender", sender_id);
+            using (var rdr = com.ExecuteReader())
+                if (rdr.Read() && !rdr.IsDBNull(0))
+                    return (long)rdr[0];
+                else
+                    return null;
+        }
+        /// <summary>
         /// DB内で最後のmentionのid
         /// </summary>
         public long? max_mention_id(long to_user_id)
@@ -1108,14 +1121,15 @@ namespace ScomberWPF.twitter
         /// </summary>
         public bool deleteTweet(long tweet_id)
         {
-            var d = tweets.remove_if(t => t.id == tweet_id);
+            TweetView d;
+            lock (tweets) d = tweets.remove_if(t => t.id == tweet_id);
             if (d != null)
             {
                 deleteTweetFromDB(tweet_id);
-                // List timeline collections are scanned without taking their locks, unlike the Add
-                // paths, which lock list_timelines and each inner collection.
-                foreach (var item in list_timelines)
-                    item.Item2.remove_if(t => t.id == tweet_id);
+                // Locks list_timelines and then each inner collection, as the Add paths do.
+                lock (list_timelines)
+                    foreach (var item in list_timelines)
+                        lock (item.Item2) item.Item2.remove_if(t => t.id == tweet_id);
                 return true;
             }
             else
@@ -1160,11 +1174,12 @@ namespace ScomberWPF.twitter
                 // replacement is appended at the end of tweets, not put back at its old position.
                 // If the tweet is not in the in-memory list, or findTweet returns null, only the
                 // database row changes.
-                tweets.remove_if(t => t.id == tweet_id).bind(_ => 
-                    findTweet(tweet_id).bind(t => 
-                    {
-                        tweets.Add(new TweetView(t));
-                        return t; }));
+                lock (tweets)
+                    tweets.remove_if(t => t.id == tweet_id).bind(_ => 
+                        findTweet(tweet_id).bind(t => 
+                        {
+                            tweets.Add(new TweetView(t));
+                            return t; }));
             }
             catch (SqlCeException e) { throw e;}
             // Returns true whenever no SqlCeException was raised, including when no row matched
@@ -1280,6 +1295,7 @@ namespace ScomberWPF.twitter
                     var cmd = new SqlCeCommand(sql, con);
                     cmd.Parameters.AddWithValue("@id", user_id);
                     cmd.ExecuteNonQuery();
+                    return false;
                 }
                 else throw e;
             }

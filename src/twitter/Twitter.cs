@@ -496,16 +496,16 @@ namespace ScomberWPF.twitter
         throw new ArgumentOutOfRangeException("user_ids, screen_names", "require users in [0,100]");
       var p = new Signature(new SortedDictionary<string,string>());
       if(user_ids         != null && 0 < user_ids.Count())
-        p.AddParameter("user_id"    , user_ids.Aggregate(user_ids.First().ToString(), (id, ss) => ss + "," + id.ToString()));
+        p.AddParameter("user_id"    , string.Join(",", user_ids));
       if(screen_names     != null && 0 < screen_names.Count())
-        p.AddParameter("screen_name", screen_names.Aggregate(screen_names.First().ToString(), (id, ss) => ss + "," + id.ToString()));
+        p.AddParameter("screen_name", string.Join(",", screen_names));
       var cli = new WebClient();
       cli.Headers["Authorization"] = p.GetAuthString(Signature.AccessMethod.POST, users_lookup);
       var nvc = new NameValueCollection();
       if(user_ids         != null && 0 < user_ids.Count())
-        nvc.Add("user_id"    , user_ids.Aggregate(user_ids.First().ToString(), (id, ss) => ss + "," + id.ToString()));
+        nvc.Add("user_id"    , string.Join(",", user_ids));
       if(screen_names     != null && 0 < screen_names.Count())
-        nvc.Add("screen_name", screen_names.Aggregate(screen_names.First().ToString(), (id, ss) => ss + "," + id.ToString()));
+        nvc.Add("screen_name", string.Join(",", screen_names));
       var tlx = new XmlDocument();
       tlx.LoadXml(Encoding.UTF8.GetString(
         cli.UploadValues(users_lookup, nvc)));
@@ -541,7 +541,7 @@ namespace ScomberWPF.twitter
         long? list_id, string slug, string owner_screen_name, long? owner_id,
         long? cursor_id, bool? include_entities, bool? skip_status) {
       Func<string, bool> none = s => string.IsNullOrEmpty(s);
-      if (list_id == null && (!none(slug) || !none(owner_screen_name) || !owner_id.HasValue))
+      if (list_id == null && (none(slug) || (none(owner_screen_name) && !owner_id.HasValue)))
         throw new ArgumentException("list_id || (slug, owner_screen_name, owner_id)");
       var p = new Signature(new SortedDictionary<string,string>());
       if (list_id            != null             ) p.AddParameter("list_id"    , list_id.Value.ToString());
@@ -682,7 +682,7 @@ namespace ScomberWPF.twitter
     }
     private IEnumerable<XmlNode> LoadDirectMessagesSent(int? count) {
       if (200 < count) throw new ArgumentException("count", "count <= 200");
-      return LoadTimeline((long? max_id) => DirectMessagesSent(count, timeline.max_dm_id, max_id, true));
+      return LoadTimeline((long? max_id) => DirectMessagesSent(count, timeline.max_dm_sent_id(auth_user.id), max_id, true));
     }
 
     private IEnumerable<XmlNode> LoadTimeline(Func<long?, XmlDocument> req) {
@@ -782,8 +782,8 @@ namespace ScomberWPF.twitter
         if (e.Status == WebExceptionStatus.ProtocolError) {
           var response = (HttpWebResponse)e.Response;
           if (response.StatusCode == HttpStatusCode.Forbidden) {
-            // refuse request because of ratelimit
-            return null;
+            // refuse request because of ratelimit: no lists
+            return Enumerable.Empty<XmlNode>();
           }
         }
         throw e;
@@ -840,7 +840,7 @@ namespace ScomberWPF.twitter
       }
       catch(System.Net.WebException e) {
         var response = (HttpWebResponse)e.Response;
-        if (response.StatusCode == HttpStatusCode.Forbidden || response.StatusCode == HttpStatusCode.OK)
+        if (response != null && (response.StatusCode == HttpStatusCode.Forbidden || response.StatusCode == HttpStatusCode.OK))
           return true;
         throw e;
       }
@@ -923,10 +923,8 @@ namespace ScomberWPF.twitter
       }
       catch(WebException e) {
         if (e.Status == WebExceptionStatus.ProtocolError) {
-          if (((HttpWebResponse)e.Response).StatusCode == HttpStatusCode.Forbidden){
-            // refuse request because of ratelimit
-            return false;
-          }
+          // refused: the rate limit (403) or another error answer, such as 404 for a deleted status
+          return false;
         }
         else throw e;
       }
