@@ -12,11 +12,11 @@ namespace ScomberWPF.twitter {
         public string text          { get; private set; }
         public user sender          { get; private set; }
         public user recipient       { get; private set; }
-        public MentionsEntity entity {get; private set; }
+        public Entities entity {get; private set; }
 
-        public Tuple<string, MentionsEntity> rich_text { get { return Tuple.Create(text, entity); } }
+        public Tuple<string, Entities> rich_text { get { return Tuple.Create(text, entity); } }
 
-        public DirectMessage(long id, DateTime created_at, string text, user sender, user recipient, MentionsEntity entity) {
+        public DirectMessage(long id, DateTime created_at, string text, user sender, user recipient, Entities entity) {
             this.id = id;
             this.created_at = created_at;
             this.text = text;
@@ -37,7 +37,7 @@ namespace ScomberWPF.twitter {
                     created_at => new DirectMessage(id, created_at, node["text"].FirstChild.Value,
                         new user(node["sender"]),
                         new user(node["recipient"]),
-                        MentionsEntity.fromXml(node["entities"])
+                        Entities.fromXml(node["entities"])
                         )
                 ));
         }

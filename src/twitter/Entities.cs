@@ -122,9 +122,9 @@ namespace ScomberWPF.twitter
                 public static Size? fromXml(XmlNode xml)
                 {
                     return MaybeM.bind<int, Size>(
-                        MentionsEntity.parse_int(xml["h"].FirstChild.Value),
+                        Entities.parse_int(xml["h"].FirstChild.Value),
                         (int h) => MaybeM.bind<int, Size>(
-                        MentionsEntity.parse_int(xml["w"].FirstChild.Value),
+                        Entities.parse_int(xml["w"].FirstChild.Value),
                         (int w) =>
                     {
                         resize_type a;
@@ -251,14 +251,14 @@ namespace ScomberWPF.twitter
         }
     }
 
-    public class MentionsEntity
+    public class Entities
     {
         public readonly List<EntityMention> mentions;
         public readonly List<EntityUrl> urls;
         public readonly List<EntityHashtag> hashtags;
         public readonly List<EntityMedia> medias;
 
-        public MentionsEntity(List<EntityMention> mentions, List<EntityUrl> urls, List<EntityHashtag> hashtags, List<EntityMedia> medias)
+        public Entities(List<EntityMention> mentions, List<EntityUrl> urls, List<EntityHashtag> hashtags, List<EntityMedia> medias)
         {
             this.mentions = mentions;
             this.urls = urls;
@@ -291,7 +291,7 @@ namespace ScomberWPF.twitter
         /// end or id that is not a number is skipped quietly. A missing required child throws a
         /// NullReferenceException, which is not caught here.
         /// </summary>
-        public static MentionsEntity fromXml(XmlNode node)
+        public static Entities fromXml(XmlNode node)
         {
             if (node == null)
                 return null;
@@ -441,7 +441,7 @@ namespace ScomberWPF.twitter
                 System.Windows.MessageBox.Show(e.Message);
                 return null;
             }
-            return new MentionsEntity(ms, urls, tags, medias);
+            return new Entities(ms, urls, tags, medias);
         }
     }
 }

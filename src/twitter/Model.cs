@@ -26,7 +26,7 @@ namespace ScomberWPF.twitter
 		public bool retweeted { get { return re != null ? re.retweeted : impl.retweeted; } }
 		public int retweet_count { get { return re != null ? re.retweet_count : impl.retweet_count; } }
 		public user user { get { return re != null ? re.user : impl.user; } }
-		public MentionsEntity entity { get { return re != null ? re.entity : impl.entity; } }
+		public Entities entity { get { return re != null ? re.entity : impl.entity; } }
 		public Tweet retweeted_status { get { return impl.retweeted_status; } }
 		
 		/// <summary>
@@ -40,7 +40,7 @@ namespace ScomberWPF.twitter
 		/// Follows the same repost rule as the other fields, so the rich text always matches text
 		/// and entity.
 		/// </summary>
-		public Tuple<string, MentionsEntity> rich_text { get { return re != null ? re.rich_text : impl.rich_text; } }
+		public Tuple<string, Entities> rich_text { get { return re != null ? re.rich_text : impl.rich_text; } }
 
 		public TweetView(Tweet body)
 		{

@@ -468,7 +468,7 @@ namespace ScomberWPF.twitter
         /// </summary>
         /// <param name="id">the object id to selecting</param>
         /// <returns>the result object</returns>
-        private MentionsEntity LoadEntity(long id)
+        private Entities LoadEntity(long id)
         {
             // Loads all four entity kinds for one owner id. The same id space is used for statuses
             // and direct messages, because both call this with their own id.
@@ -484,7 +484,7 @@ namespace ScomberWPF.twitter
                 medias = LoadEntityMedia(id);
             }
             catch (SqlCeException e) { throw e; }
-            return new MentionsEntity(mentions, urls, hashtags, medias);
+            return new Entities(mentions, urls, hashtags, medias);
         }
         /// <summary>
         /// select a single tweet object from the given 'id' to database.
@@ -874,7 +874,7 @@ namespace ScomberWPF.twitter
         }
 
 #region helper functions
-        private bool writeToDB(long id, MentionsEntity entity)
+        private bool writeToDB(long id, Entities entity)
         {
             // The && short-circuits, so a false from an earlier kind skips the later kinds.
             // Mentions never return false, so urls are always attempted.

@@ -34,7 +34,7 @@ public class Tweet {
         public user user        { get; private set; }
 
         // api v1.1
-        public MentionsEntity entity { get; private set; }
+        public Entities entity { get; private set; }
 
         // api v1.1
         public Tweet retweeted_status { get; private set; }
@@ -42,7 +42,7 @@ public class Tweet {
         /// <summary>
         /// Pairs the unescaped text with entity offsets already shifted to match it.
         /// </summary>
-        public Tuple<string, MentionsEntity> rich_text { get { return Tuple.Create(text, entity); } }
+        public Tuple<string, Entities> rich_text { get { return Tuple.Create(text, entity); } }
 
         #endregion
 
@@ -68,7 +68,7 @@ public class Tweet {
         #endregion
 
         #region constructors
-        public Tweet(long tweet_id, DateTime created_at, string text, string source, bool truncated, bool favorited, long? in_reply_to_status_id, long? in_reply_to_user_id, string in_reply_to_screen_name, bool retweeted, int retweet_count, user user, MentionsEntity entity, Tweet retweeted_status) {
+        public Tweet(long tweet_id, DateTime created_at, string text, string source, bool truncated, bool favorited, long? in_reply_to_status_id, long? in_reply_to_user_id, string in_reply_to_screen_name, bool retweeted, int retweet_count, user user, Entities entity, Tweet retweeted_status) {
             this.id = tweet_id;
             this.created_at = created_at;
             this.text = text;
@@ -140,7 +140,7 @@ public class Tweet {
         /// Entity offsets count characters in the escaped text; each one is moved left by the
         /// characters that unescaping removes before it.
         /// </summary>
-        private Tuple<string, MentionsEntity> UnescapeXML(string text, MentionsEntity entity) {
+        private Tuple<string, Entities> UnescapeXML(string text, Entities entity) {
             // Empty text is rejected too, although the message names it as null.
             if(string.IsNullOrEmpty(text))
                 throw new ArgumentNullException("text");
@@ -183,7 +183,7 @@ public class Tweet {
                                 return m.WithBound(new Bound(m.begin_offset-d, m.end_offset-d));
                             }).ToList();
                             
-            return Tuple.Create(UnescapeXML(text), new MentionsEntity(mentions, urls, hashtags, medias));
+            return Tuple.Create(UnescapeXML(text), new Entities(mentions, urls, hashtags, medias));
         }
 
         /// <summary>
@@ -233,7 +233,7 @@ public class Tweet {
 
             // Entities come from the escaped text, so the text and its offsets must be unescaped
             // together.
-            var e = UnescapeXML(node["text"].FirstChild.Value, MentionsEntity.fromXml(node["entities"]));
+            var e = UnescapeXML(node["text"].FirstChild.Value, Entities.fromXml(node["entities"]));
 
             text     = e.Item1;
             entity   = e.Item2;

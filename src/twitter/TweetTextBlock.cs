@@ -22,7 +22,7 @@ namespace ScomberWPF.twitter
         /// Registered under the name "Text". The value pairs the post body with its entities, and
         /// any change rebuilds the inlines through OnRichTextPropertyChanged.
         /// </summary>
-        public static readonly DependencyProperty RichTextProperty = prop_register<Tuple<string, MentionsEntity>>("Text");
+        public static readonly DependencyProperty RichTextProperty = prop_register<Tuple<string, Entities>>("Text");
 
         private static DependencyProperty prop_register<T>(string field)
         {
@@ -34,9 +34,9 @@ namespace ScomberWPF.twitter
                 );
         }
 
-        public Tuple<string, MentionsEntity> Text
+        public Tuple<string, Entities> Text
         {
-            get { return (Tuple<string, MentionsEntity>)GetValue(RichTextProperty); }
+            get { return (Tuple<string, Entities>)GetValue(RichTextProperty); }
             set { SetValue(RichTextProperty, value); }
         }
 
@@ -124,7 +124,7 @@ namespace ScomberWPF.twitter
         private static void OnRichTextPropertyChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
         {
             var tb = obj as TweetTextBlock;
-            var t = e.NewValue as Tuple<string, MentionsEntity>;
+            var t = e.NewValue as Tuple<string, Entities>;
 
             // Skips a cleared value or a non-TweetTextBlock sender, so setting null adds nothing.
             if (tb == null || t == null)

@@ -24,15 +24,15 @@ static class Data
             "http://a0/bg.png", "https://a0/bg.png", false, true, false, false, 4, "ja", false, null, 5, false, true, true, false);
     }
 
-    public static Tweet tweet(long id, user by, string text = "hello", user reply_to = null, MentionsEntity entity = null, Tweet retweet_of = null)
+    public static Tweet tweet(long id, user by, string text = "hello", user reply_to = null, Entities entity = null, Tweet retweet_of = null)
     {
         return new Tweet(id, new DateTime(2012, 5, 6, 7, 8, 0).AddMinutes(id), text, "web", false, false,
             reply_to == null ? (long?)null : id - 1, reply_to == null ? (long?)null : reply_to.id, reply_to == null ? null : reply_to.screen_name,
             false, 0, by, entity ?? no_entity(), retweet_of);
     }
 
-    public static MentionsEntity no_entity()
+    public static Entities no_entity()
     {
-        return new MentionsEntity(new List<EntityMention>(), new List<EntityUrl>(), new List<EntityHashtag>(), new List<EntityMedia>());
+        return new Entities(new List<EntityMention>(), new List<EntityUrl>(), new List<EntityHashtag>(), new List<EntityMedia>());
     }
 }

@@ -150,7 +150,7 @@ public class TimeLineTests
     [Fact]
     public void entities_and_retweets_come_back_from_the_database()
     {
-        var entity = new MentionsEntity(
+        var entity = new Entities(
             new List<EntityMention> { new EntityMention(new IndiciesEntity<string>("bob", 0, 4), bob.id, "Bob") },
             new List<EntityUrl> { new EntityUrl(new IndiciesEntity<Uri>(new Uri("http://t.co/x"), 5, 18), new Uri("http://example.com/"), "example.com") },
             new List<EntityHashtag> { new EntityHashtag("tag", 19, 23) },
