@@ -17,9 +17,8 @@ namespace ScomberWPF.twitter
 			InitializeComponent();
 			this.user = user;
 			this.twitter = twitter;
-			// The binding context pairs the user with the client; the type ap is used as it
-			// stands.
-			DataContext = new ap<user, Twitter>(user, twitter);
+			// The binding context pairs the user with the client.
+			DataContext = new System.Tuple<user, Twitter>(user, twitter);
 		}
 
 		private void follow_Click(object sender, RoutedEventArgs e)
