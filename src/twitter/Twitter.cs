@@ -797,12 +797,12 @@ namespace ScomberWPF.twitter
 
     public void StatusesDestroy(long tweet_id)
     {
-      var author = new Uri(statuses_destroy, tweet_id.ToString() + ".xml");
+      var endpoint = new Uri(statuses_destroy, tweet_id.ToString() + ".xml");
       var p = new Signature(new SortedDictionary<string,string>());
       p.AddParameter("id", tweet_id.ToString());
 
       var cli = new WebClient();
-      cli.Headers["Authorization"] = p.GetAuthString(Signature.AccessMethod.POST, author);
+      cli.Headers["Authorization"] = p.GetAuthString(Signature.AccessMethod.POST, endpoint);
       var nvc = new NameValueCollection();
       nvc.Add("id", tweet_id.ToString());
       cli.UploadValuesCompleted += (_, ev) => {
@@ -810,7 +810,7 @@ namespace ScomberWPF.twitter
         if (ev.Cancelled)     return;
         timeline.deleteTweet(tweet_id);
       };
-      cli.UploadValuesAsync(author, nvc);
+      cli.UploadValuesAsync(endpoint, nvc);
     }
 
     private bool follow_user(long? user_id, string screen_name, bool follow)
