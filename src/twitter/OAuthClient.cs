@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Web;
 
 namespace ScomberWPF.twitter {
-using Prelude = Prelude;
 
 /// <summary>
 /// Signs GET requests with HMAC-SHA1 using consumer and access-token secrets.

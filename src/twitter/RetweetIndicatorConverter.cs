@@ -3,7 +3,6 @@ using System.Windows.Data;
 using System.Globalization;
 
 namespace ScomberWPF.twitter {
-using Prelude = Prelude;
 
 internal class RetweetIndicatorConverter : IValueConverter {
 

@@ -1,5 +1,4 @@
 using System.Security.Cryptography;
-using twitter = ScomberWPF.twitter;
 
 namespace ScomberWPF.twitter
 {
