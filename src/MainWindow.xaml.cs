@@ -654,7 +654,7 @@ namespace ScomberWPF
         {
             // The command expects a TextBlock as its parameter and uses its text as the URL. Any
             // other parameter does nothing.
-            var tb = (e.Parameter as TextBlock);
+            var tb = e.Parameter as TextBlock;
             if (tb != null)
             {
                 System.Diagnostics.Process.Start(

@@ -32,7 +32,7 @@ namespace ScomberWPF.twitter
                 if (b < 128 && "abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789-_.~".IndexOf((char)b) != -1)
                     sb.Append((char)b);
                 else
-                    sb.Append('%' + string.Format("{0:X2}", (int)b));
+                    sb.Append('%' + string.Format("{0:X2}", b));
             }
             return sb.ToString();
         }
@@ -84,11 +84,9 @@ namespace ScomberWPF.twitter
         /// </summary>
         public static string build_signature_base_string(AccessMethod method, Uri url, SortedDictionary<string, string> oauth_parameters)
         {
-            var sorted_parameters = oauth_parameters;
-
             var sb = new StringBuilder();
 
-            foreach (var p in sorted_parameters)
+            foreach (var p in oauth_parameters)
             {
                 sb.AppendFormat("{0}={1}&", ParameterEncoding(p.Key), ParameterEncoding(p.Value));
             }
@@ -97,9 +95,7 @@ namespace ScomberWPF.twitter
             // empty string.
             var t = sb.ToString().TrimEnd('&');
 
-            var signature_base_string = string.Format("{0}&{1}&{2}", method.ToString(), ParameterEncoding(url), ParameterEncoding(t));
-
-            return signature_base_string;
+            return string.Format("{0}&{1}&{2}", method, ParameterEncoding(url), ParameterEncoding(t));
         }
 
         /// <summary>

@@ -111,16 +111,14 @@ public class Tweet {
         /// </summary>
         private long? int64_parse(string s) {
             try {
-                var x = long.Parse(s);
-                return x;
+                return long.Parse(s);
             } catch(FormatException) {}
             return null;
         }
 
         private int? int_parse(string s) {
             try {
-                var x = int.Parse(s);
-                return x;
+                return int.Parse(s);
             } catch(FormatException) {}
             return null;
         }

@@ -472,12 +472,12 @@ namespace ScomberWPF.twitter
     private XmlNode UsersLookup(long? user_id, string screen_name) {
       var p = new Signature(new SortedDictionary<string,string>());
       if(user_id          != null) p.AddParameter("user_id"    , user_id.Value.ToString());
-      if(screen_name      != null) p.AddParameter("screen_name", screen_name.ToString());
+      if(screen_name      != null) p.AddParameter("screen_name", screen_name);
       var cli = new WebClient();
       cli.Headers["Authorization"] = p.GetAuthString(Signature.AccessMethod.POST, users_lookup);
       var nvc = new NameValueCollection();
       if(user_id          != null) nvc.Add("user_id"    , user_id.Value.ToString());
-      if(screen_name      != null) nvc.Add("screen_name", screen_name.ToString());
+      if(screen_name      != null) nvc.Add("screen_name", screen_name);
       var tlx = new XmlDocument();
       tlx.LoadXml(Encoding.UTF8.GetString(
         cli.UploadValues(users_lookup, nvc)));
@@ -576,8 +576,7 @@ namespace ScomberWPF.twitter
         if (tlx == null) yield break;
         next_cursor = long.Parse(tlx["id_list"]["next_cursor"].FirstChild.Value);
         foreach(XmlNode n in tlx["id_list"]["ids"]) {
-           long id = long.Parse(n.FirstChild.Value);
-           yield return id;
+           yield return long.Parse(n.FirstChild.Value);
         }
         cursor = next_cursor;
       } while (0 < next_cursor);
@@ -776,7 +775,7 @@ namespace ScomberWPF.twitter
       var tlx = new XmlDocument();
       try {
         tlx.LoadXml(Encoding.UTF8.GetString(cli.DownloadData(lists_all)));
-        return tlx.DocumentElement.Cast<XmlNode>().Select(x => x);
+        return tlx.DocumentElement.Cast<XmlNode>();
       }
       catch(System.Net.WebException e) {
         if (e.Status == WebExceptionStatus.ProtocolError) {
